@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace WaveEngine.Editor.Launcher.Controls
+{
+    public partial class NewProjectUserControl : UserControl
+    {
+    }
+}

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace WaveEngine.Project.Cli
 {
@@ -38,8 +39,10 @@ namespace WaveEngine.Project.Cli
                                     };
 
             this.Project = args[0];
+            // The project path is not a switch: a rooted path such as "/home/me/Game.weproj" would
+            // otherwise be read as a "/key value" pair that swallows the next switch.
             var config = new ConfigurationBuilder()
-                .AddCommandLine(args, switchMappings)
+                .AddCommandLine(args.Skip(1).ToArray(), switchMappings)
                 .Build();
 
             // Missing keys yield false or null, so a flag is set only when its switch is given a

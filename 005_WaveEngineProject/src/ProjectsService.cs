@@ -153,9 +153,11 @@ namespace WaveEngine.Project
                     {
                         var projectPath = match.Groups[1];
                         var projectName = projectPath.Captures[0].Value;
+                        // Solutions store the path with backslashes; they are turned into this
+                        // system's separator so the project is found off Windows too.
                         var projectLocation = Path.Combine(
                             Path.GetDirectoryName(slnPath),
-                            projectPath.Captures[1].Value
+                            projectPath.Captures[1].Value.Replace('\\', Path.DirectorySeparatorChar)
                         );
 
                         var fileInfo = new FileInfo(projectLocation);

@@ -3,6 +3,7 @@ namespace WaveEngine.Editor.WPF.Toolkit.Triggers
     using System.Windows;
     using System.Windows.Input;
     using Microsoft.Xaml.Behaviors;
+    using EventTrigger = Microsoft.Xaml.Behaviors.EventTrigger;
 
     /// <summary>
     /// Trigger raised when a key is down
@@ -19,7 +20,7 @@ namespace WaveEngine.Editor.WPF.Toolkit.Triggers
         /// Identifies the IsDisabled dependency property
         /// </summary>
         public static readonly DependencyProperty IsDisabledProperty =
-           DependencyProperty.Register("IsDisabled", typeof(bool), typeof(KeyDownEventTrigger), new PropertyMetadata(null));
+           DependencyProperty.Register("IsDisabled", typeof(bool), typeof(KeyDownEventTrigger), new PropertyMetadata(false));
 
         /// <summary>
         /// Initializes a new instance of the <see cref="KeyDownEventTrigger"/>

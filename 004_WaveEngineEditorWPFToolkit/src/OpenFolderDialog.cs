@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Interop;
 
+namespace WaveEngine.Editor.Helpers;
+
 /// <summary>
 /// Provides access to Open folder dialog box.
 /// </summary>
@@ -164,8 +166,9 @@ public class OpenFolderDialog : IDisposable
             return;
         }
 
+        // ReleaseComObject releases the dialog: a COM interface declared for .NET cannot declare
+        // IUnknown's Release itself.
         this.frm.Close(NativeMethods.S_OK);
-        this.frm.Release();
         Marshal.ReleaseComObject(this.frm);
     }
 }

@@ -1,29 +1,16 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace WaveEngine.Editor.Launcher.Services
 {
-    /// <summary>
-    /// Settings and FolderPath are get-only and are not set anywhere in this type.
-    /// </summary>
-    public class LauncherConfiguration
-    {
-        public LauncherSettings Settings { get; }
-
-        public string FolderPath { get; }
-    }
-
     public partial class LauncherSettings
     {
         public event EventHandler SettingChanged;
 
         public string LauncherTheme
         {
-            // The casts throw if a stored value has a different type, or if a bool setting is
-            // missing.
+            // The casts throw if a stored value has a different type.
             get => ((string)(this["LauncherTheme"]));
-            // UpdateValue receives only the value, so it has to resolve which setting is being
-            // changed by other means.
+            // UpdateValue receives only the value; the setting is the calling property's name.
             set => this.UpdateValue(value);
         }
 

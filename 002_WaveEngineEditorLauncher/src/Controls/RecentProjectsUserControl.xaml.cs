@@ -1,8 +1,0 @@
-using System.Windows.Controls;
-
-namespace WaveEngine.Editor.Launcher.Controls
-{
-    public partial class RecentProjectsUserControl : UserControl
-    {
-    }
-}

@@ -1,18 +1,30 @@
 namespace WaveEngine.Editor.Launcher.Commands
 {
     using System;
-    using System.Diagnostics;
     using System.IO;
     using System.Threading.Tasks;
     using System.Windows.Input;
-    using Microsoft.Extensions.DependencyInjection;
-    using WaveEngine.Editor.Launcher.Models;
+    using WaveEngine.Editor.Launcher.Properties;
     using WaveEngine.Editor.Launcher.Services;
     using WaveEngine.Project;
-    using WaveEngine.Project.Models;
 
     public partial class StartProjectCommand : ICommand
     {
+        private readonly RecentProjectsService recentProjectsService;
+        private readonly ProjectsService projectsService;
+        private readonly ProjectStartService projectStartService;
+        private readonly InstallVersionCommand installVersionCommand;
+        private readonly IAppService appService;
+
+        public StartProjectCommand(RecentProjectsService recentProjectsService, ProjectsService projectsService, ProjectStartService projectStartService, InstallVersionCommand installVersionCommand, IAppService appService)
+        {
+            this.recentProjectsService = recentProjectsService;
+            this.projectsService = projectsService;
+            this.projectStartService = projectStartService;
+            this.installVersionCommand = installVersionCommand;
+            this.appService = appService;
+        }
+
         /// <summary>
         /// Never raised inside this class; subclasses can raise it through FireCanExecuteChanged.
         /// </summary>
@@ -24,8 +36,8 @@ namespace WaveEngine.Editor.Launcher.Commands
         }
 
         /// <summary>
-        /// Async void because ICommand.Execute returns void; an exception thrown after the first
-        /// await is not observed by any caller.
+        /// Async void because ICommand.Execute returns void; ExecuteAsync reports its own failures,
+        /// so none escapes here.
         /// </summary>
         public async virtual void Execute(object? parameter)
         {
@@ -38,50 +50,46 @@ namespace WaveEngine.Editor.Launcher.Commands
             await this.ExecuteAsync(project);
         }
 
+        /// <summary>
+        /// Opens the project in the editor of its engine version, installing that version first
+        /// when the user agrees; a failure is shown in a dialog.
+        /// </summary>
         public async virtual Task ExecuteAsync(string project)
         {
-            var contextManager = App.ServiceProvider.GetRequiredService<ContextManager>();
-            // The project is recorded as last opened before any checks, so it stays recorded even
-            // if the user declines the download.
-            contextManager.Context.Update(result =>
+            try
             {
-                result.LastOpenedProject = project;
-            });
+                // The project is recorded as last opened before any checks, so it stays recorded
+                // even if the user declines the download.
+                this.recentProjectsService.AddProject(project);
 
-            var wveVersion = ProjectHandler.GetWaveEngineVersion(project);
-            // Drops the leading dot, so "Game.weproj" gives "weproj"; a file with no extension
-            // makes Remove throw.
-            var projectExtension = new FileInfo(project).Extension.Remove(0, 1);
+                var (wveVersion, _) = await this.projectsService.GetProjectVersionInstalled(project);
 
-            if (!wveVersion.EditorDownloaded)
-            {
-                var appService = App.ServiceProvider.GetRequiredService<IAppService>();
-                var wantToDownload = appService.ShowDialogYesNo(
-                        V.Get("DOWNLOAD_NEEDED_RT"),
-                        V.Get("DOWNLOAD_NEEDED_EDITOR"));
-
-                // Declining ends the command here: no editor is started and the launcher stays
-                // open.
-                if (!wantToDownload)
+                if (!wveVersion.Installed)
                 {
-                    return;
+                    var wantToDownload = this.appService.ShowDialogYesNo(
+                            Resources.InstallWaveVersionDialogTitle,
+                            Resources.PreparingWaveEditorToRunMessage);
+
+                    // Declining ends the command here: no editor is started and the launcher stays
+                    // open.
+                    if (!wantToDownload)
+                    {
+                        return;
+                    }
+
+                    await this.installVersionCommand.ExecuteAsync(wveVersion);
                 }
 
-                await this.DownloadEditorAsync(wveVersion);
+                await this.projectStartService.StartProject(wveVersion.GetEditorPath(), project);
+
+                // The launcher shuts down once the editor has started.
+                App.Current.Shutdown();
             }
-
-            // The executable is chosen per project extension, under MinUpdaterPath, then
-            // MinVersion, then Version, while the working directory stops at MinVersion.
-            ProcessStartInfo startInfo = new()
+            catch (Exception ex)
             {
-                WorkingDirectory = Path.Combine(ProjectHandler.MinUpdaterPath, wveVersion.MinVersion),
-                FileName = Path.Combine(ProjectHandler.MinUpdaterPath, wveVersion.MinVersion, wveVersion.Version, $"{WaveEngineVersion.EditorExecutableFilePrefix}.{projectExtension}.exe"),
-                Arguments = $"\"{project}\""
-            };
-
-            Process.Start(startInfo);
-            // The launcher shuts down right after starting the editor and does not wait for it.
-            App.Current.Shutdown();
+                var reason = File.Exists(project) ? ex.Message : string.Format(Resources.OpenProject_CanNotOpenRecentText, project);
+                this.appService.ShowDialog(Resources.OpenProject_CanNotOpenTitle, string.Format(Resources.OpenProject_CanNotOpenText, reason, ex.InnerException?.Message ?? ex.Message));
+            }
         }
 
         protected void FireCanExecuteChanged()

@@ -2,15 +2,22 @@ namespace WaveEngine.Editor.Launcher.Commands
 {
     using System;
     using System.IO;
+    using System.Linq;
     using System.Windows.Input;
-    using Microsoft.Extensions.DependencyInjection;
     using WaveEngine.Editor.Launcher.Services;
 
     /// <summary>
-    /// Adds a project path to the pinned list, or removes it if it is already there.
+    /// Pins a recent project, or unpins it if it is pinned.
     /// </summary>
     public class TogglePinProjectCommand : ICommand
     {
+        private readonly RecentProjectsService recentProjectsService;
+
+        public TogglePinProjectCommand(RecentProjectsService recentProjectsService)
+        {
+            this.recentProjectsService = recentProjectsService;
+        }
+
         public event EventHandler? CanExecuteChanged;
 
         public bool CanExecute(object? parameter)
@@ -31,18 +38,11 @@ namespace WaveEngine.Editor.Launcher.Commands
                 return;
             }
 
-            var contextManager = App.ServiceProvider.GetRequiredService<ContextManager>();
-            contextManager.Context.Update(item =>
+            var recentProject = this.recentProjectsService.GetCurrentRecentProjects().FirstOrDefault(x => x.Path == projectPath);
+            if (recentProject != null)
             {
-                // Checking before adding keeps each path in the list at most once.
-                if (item.PinnedProjectList.Contains(projectPath))
-                {
-                    item.PinnedProjectList.Remove(projectPath);
-                    return;
-                }
-
-                item.PinnedProjectList.Add(projectPath);
-            });
+                this.recentProjectsService.SetProjectAsPinned(projectPath, !recentProject.IsPinned);
+            }
         }
 
         protected void FireCanExecuteChanged()

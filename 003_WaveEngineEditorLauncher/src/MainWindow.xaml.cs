@@ -37,7 +37,8 @@ namespace WaveEngine.Editor.Launcher
 
         private void CanExecuteWindowAction(object sender, CanExecuteRoutedEventArgs e)
         {
-            // Window commands are always enabled; the XAML binds only Close to this check.
+            // Window commands are always enabled; the XAML binds Close, Minimize and Maximize to
+            // this check.
             e.CanExecute = true;
         }
 

@@ -22,10 +22,11 @@ namespace Microsoft.Xaml.Behaviors
     }
 
     /// <summary>
-    /// Base of the behaviors. A Freezable, so bindings on its properties find the element's
-    /// DataContext once it is in the element's <see cref="Interaction"/> behaviors.
+    /// Base of behaviors and triggers: attached to one element at a time. A Freezable, so bindings
+    /// on its properties find the element's DataContext once it is in the element's
+    /// <see cref="Interaction"/> collections.
     /// </summary>
-    public abstract class Behavior : Animatable, IAttachedObject
+    public abstract class AttachableObject : Animatable, IAttachedObject
     {
         public DependencyObject AssociatedObject { get; private set; }
 
@@ -33,7 +34,7 @@ namespace Microsoft.Xaml.Behaviors
         {
             if (this.AssociatedObject != null)
             {
-                throw new InvalidOperationException("The behavior is already attached to an element.");
+                throw new InvalidOperationException("Already attached to an element.");
             }
 
             this.AssociatedObject = dependencyObject;
@@ -55,6 +56,13 @@ namespace Microsoft.Xaml.Behaviors
         }
 
         protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(this.GetType());
+    }
+
+    /// <summary>
+    /// Base of the behaviors.
+    /// </summary>
+    public abstract class Behavior : AttachableObject
+    {
     }
 
     /// <summary>

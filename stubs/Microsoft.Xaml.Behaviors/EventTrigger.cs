@@ -26,31 +26,9 @@ namespace Microsoft.Xaml.Behaviors
     /// Base of the triggers: attached to one element, holding the actions it runs.
     /// </summary>
     [ContentProperty(nameof(Actions))]
-    public abstract class TriggerBase : Animatable, IAttachedObject
+    public abstract class TriggerBase : AttachableObject
     {
         public TriggerActionCollection Actions { get; } = new TriggerActionCollection();
-
-        public DependencyObject AssociatedObject { get; private set; }
-
-        public void Attach(DependencyObject dependencyObject)
-        {
-            this.AssociatedObject = dependencyObject;
-            this.OnAttached();
-        }
-
-        public void Detach()
-        {
-            this.OnDetaching();
-            this.AssociatedObject = null;
-        }
-
-        protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
-        {
-        }
 
         protected void InvokeActions(object parameter)
         {
@@ -59,8 +37,6 @@ namespace Microsoft.Xaml.Behaviors
                 action.Invoke(parameter);
             }
         }
-
-        protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(this.GetType());
     }
 
     /// <summary>
@@ -88,8 +64,10 @@ namespace Microsoft.Xaml.Behaviors
             this.eventInfo = this.AssociatedObject.GetType().GetEvent(this.EventName)
                 ?? throw new ArgumentException($"'{this.AssociatedObject.GetType().Name}' has no event '{this.EventName}'.");
 
-            // Every event handler type takes (sender, EventArgs or a subclass), so one method serves all.
-            this.handler = Delegate.CreateDelegate(this.eventInfo.EventHandlerType, this, nameof(this.OnEventRaised));
+            // Every event handler type takes (sender, EventArgs or a subclass), so one method serves
+            // all: bound through its MethodInfo, which allows the less derived EventArgs.
+            var onEventRaised = typeof(EventTrigger).GetMethod(nameof(this.OnEventRaised), BindingFlags.NonPublic | BindingFlags.Instance);
+            this.handler = Delegate.CreateDelegate(this.eventInfo.EventHandlerType, this, onEventRaised);
             this.eventInfo.AddEventHandler(this.AssociatedObject, this.handler);
         }
 

@@ -8,12 +8,9 @@ namespace WaveEngine.Editor.Launcher.Commands
     /// </summary>
     public class OpenProjectCommand : StartProjectCommand
     {
-        private readonly ProjectStartService projectStartService;
-
         public OpenProjectCommand(RecentProjectsService recentProjectsService, ProjectsService projectsService, ProjectStartService projectStartService, InstallVersionCommand installVersionCommand, IAppService appService)
             : base(recentProjectsService, projectsService, projectStartService, installVersionCommand, appService)
         {
-            this.projectStartService = projectStartService;
         }
 
         /// <summary>

@@ -12,7 +12,10 @@ namespace WaveEngine.Editor.Launcher.Commands
     {
         private readonly RecentProjectsService recentProjectsService;
         private readonly ProjectsService projectsService;
-        private readonly ProjectStartService projectStartService;
+        /// <summary>
+        /// Also asks OpenProjectCommand's file dialog.
+        /// </summary>
+        protected readonly ProjectStartService projectStartService;
         private readonly InstallVersionCommand installVersionCommand;
         private readonly IAppService appService;
 

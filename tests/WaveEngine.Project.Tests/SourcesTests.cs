@@ -154,13 +154,14 @@ namespace WaveEngine.Project.Tests
             string editorZip = Path.Combine(this.home.Root, "editor.zip");
             WriteEditorZip(editorZip);
             const string host = "https://acc.blob.core.windows.net";
+            byte[] Text(string text) => System.Text.Encoding.UTF8.GetBytes(text);
             string List(params string[] names) => "<EnumerationResults><Blobs>" + string.Concat(names.Select(x => $"<Blob><Name>{x}</Name></Blob>")) + "</Blobs></EnumerationResults>";
             var handler = new FakeHandler(new Dictionary<string, byte[]>
             {
-                [host + "/editor/nugetFeed.json?sig=1"] = System.Text.Encoding.UTF8.GetBytes("{ \"NugetFeed\": \"https://nuget.example/feed\", \"NugetName\": \"Blob feed\" }"),
-                [host + "/editor/wepkgsFeed.json?sig=1"] = System.Text.Encoding.UTF8.GetBytes("{ \"WepkgsFeed\": [ \"" + host + "/pkgs?sig=2\" ] }"),
-                [host + "/editor?restype=container&comp=list&prefix=WaveEngine.Editor.&sig=1"] = System.Text.Encoding.UTF8.GetBytes(List("WaveEngine.Editor.3.2.0.zip", "notes.txt")),
-                [host + "/pkgs?restype=container&comp=list&sig=2"] = System.Text.Encoding.UTF8.GetBytes(List("MyPkg.1.0.0.wepkg", "other.zip")),
+                [host + "/editor/nugetFeed.json?sig=1"] = Text("{ \"NugetFeed\": \"https://nuget.example/feed\", \"NugetName\": \"Blob feed\" }"),
+                [host + "/editor/wepkgsFeed.json?sig=1"] = Text("{ \"WepkgsFeed\": [ \"" + host + "/pkgs?sig=2\" ] }"),
+                [host + "/editor?restype=container&comp=list&prefix=WaveEngine.Editor.&sig=1"] = Text(List("WaveEngine.Editor.3.2.0.zip", "notes.txt")),
+                [host + "/pkgs?restype=container&comp=list&sig=2"] = Text(List("MyPkg.1.0.0.wepkg", "other.zip")),
                 [host + "/editor/WaveEngine.Editor.3.2.0.zip?sig=1"] = File.ReadAllBytes(editorZip),
                 [host + "/pkgs/MyPkg.1.0.0.wepkg?sig=2"] = File.ReadAllBytes(Path.Combine(this.feed, "pkgs", "MyPkg.1.0.0.wepkg")),
             });

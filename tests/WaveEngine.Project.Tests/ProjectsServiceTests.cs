@@ -56,11 +56,12 @@ namespace WaveEngine.Project.Tests
         [Fact]
         public async Task UpdateMovesProjectToGivenVersion()
         {
-            string weproj = this.home.CreateProject("Game", ("Windows", "3.1.0"));
+            string weproj = this.home.CreateProject("Game", ("Windows", "3.1.0"), ("Linux", "3.1.0"));
 
             await this.projects.UpdateProjectNugetVersion(weproj, new WaveEngineVersion("3.3.0", this.versionService));
 
             Assert.Contains("Version=\"3.3.0\"", Csproj(weproj, "Windows"));
+            Assert.Contains("Version=\"3.3.0\"", Csproj(weproj, "Linux"));
             Assert.Contains("Version: 3.3.0", File.ReadAllText(weproj));
             Assert.Equal("3.3.0", (await this.projects.GetProjectVersionInstalled(weproj)).versionToUpdate.Version);
         }

@@ -3,10 +3,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using BlobStorage;
 using WaveEngine.Project.Models;
 using Xunit;
 
@@ -38,12 +38,16 @@ namespace WaveEngine.Project.Tests
         private static void WriteEditorZip(string path) =>
             TestHome.Zip(path, ("Templates/templates.json", TestHome.TemplatesJson), ("Editor/WaveEngine.Editor.WPF.exe", "editor"));
 
-        private class Reports : IProgress<InstallReport>
+        /// <summary>
+        /// Hands each report to the action on the reporting thread.
+        /// </summary>
+        private class Inline<T> : IProgress<T>
         {
-            // Download reports arrive later on the thread pool; the extract report is sent inline.
-            public ConcurrentQueue<string> Tasks { get; } = new ConcurrentQueue<string>();
+            private readonly Action<T> action;
 
-            public void Report(InstallReport value) => this.Tasks.Enqueue(value.TaskName);
+            public Inline(Action<T> action) => this.action = action;
+
+            public void Report(T value) => this.action(value);
         }
 
         [Fact]
@@ -54,6 +58,7 @@ namespace WaveEngine.Project.Tests
 
             var added = await this.sources.AddSource(this.feed);
 
+            Assert.Equal(new[] { this.feed }, this.sources.GetSourcesUri());
             Assert.IsType<LocalWaveEngineSource>(added);
             Assert.Equal("Local feed", added.Name);
             Assert.Equal(Path.Combine(this.feed, "nugets"), added.NugetFeed);
@@ -97,14 +102,17 @@ namespace WaveEngine.Project.Tests
             Assert.Equal(new[] { "3.2.0", "3.1.0" }, available.Select(x => x.Version));
             var newest = available[0];
             Assert.False(newest.Installed);
-            var reports = new Reports();
+            // Download reports arrive later on the thread pool; the extract report is sent inline.
+            var tasks = new ConcurrentQueue<string>();
+            var reports = new Inline<InstallReport>(x => tasks.Enqueue(x.TaskName));
             await newest.Install(reports);
 
             Assert.True(newest.Installed);
             Assert.Equal("editor", File.ReadAllText(newest.GetEditorPath()));
             Assert.True(File.Exists(Path.Combine(newest.GetTemplatesFolder(), "templates.json")));
             Assert.False(File.Exists(Path.Combine(this.home.VersionsPath, "3.2.0", "3.2.0.zip")));
-            Assert.Contains("Extracting", reports.Tasks);
+            Assert.Contains("Extracting", tasks);
+            Assert.True(SpinWait.SpinUntil(() => tasks.Contains("Downloading"), TimeSpan.FromSeconds(10)));
             await Assert.ThrowsAsync<InvalidOperationException>(() => newest.Install(reports));
 
             await newest.Uninstall();
@@ -112,17 +120,42 @@ namespace WaveEngine.Project.Tests
             Assert.False(newest.Installed);
             Assert.False(Directory.Exists(Path.Combine(this.home.VersionsPath, "3.2.0")));
             Assert.Throws<InvalidOperationException>(() => newest.GetEditorPath());
+            await Assert.ThrowsAsync<InvalidOperationException>(() => newest.Uninstall());
             Assert.Equal(2, changes);
         }
 
         [Fact]
-        public async Task VersionWithoutSourceIsNotInstalled()
+        public async Task VersionWithoutSourceOrMarkerIsNotInstalled()
         {
+            // A folder left by an unfinished install has no ".installed" marker.
+            Directory.CreateDirectory(Path.Combine(this.home.VersionsPath, "3.0.0", "Editor"));
             var versionService = new WaveVersionService(this.sources);
 
-            await Assert.ThrowsAsync<InvalidOperationException>(() => new WaveEngineVersion("9.9.9", versionService).Install(new Reports()));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => new WaveEngineVersion("9.9.9", versionService).Install(new Inline<InstallReport>(x => { })));
 
+            Assert.False(Assert.Single(await versionService.GetAvailableVersions()).Installed);
             Assert.False(versionService.IsAnyVersionInstalled());
+        }
+
+        [Fact]
+        public async Task DownloadReportsStartAndEndButThrottlesBetween()
+        {
+            string folder = Path.Combine(this.home.Root, "Big");
+            Directory.CreateDirectory(folder);
+            var content = new byte[1024 * 1024];
+            new Random(1).NextBytes(content);
+            File.WriteAllBytes(Path.Combine(folder, "WaveEngine.Editor.4.0.0.zip"), content);
+            var reported = new List<long>();
+
+            using (var stream = File.Create(Path.Combine(this.home.Root, "download")))
+            {
+                await new LocalWaveEngineSource(folder).DownloadVersionAsync(stream, "4.0.0", new Inline<DownloadReport>(x => reported.Add(x.DownloadedBytes)));
+            }
+
+            // 128 reads of 8 KB, reported at most about once a second.
+            Assert.Equal(0, reported[0]);
+            Assert.Equal(content.Length, reported[^1]);
+            Assert.InRange(reported.Count, 2, 10);
         }
 
         [Fact]
@@ -135,9 +168,10 @@ namespace WaveEngine.Project.Tests
 
             Assert.Equal(("MyPkg", "1.0.0"), (package.Name, package.Version));
             Assert.Throws<InvalidOperationException>(() => package.GetSpecification());
-            await package.Install(new Reports());
+            await package.Install(new Inline<InstallReport>(x => { }));
 
             Assert.True(package.Installed);
+            Assert.True(File.Exists(Path.Combine(this.home.Root, ".waveengine", "packages", "MyPkg", "1.0.0", ".installed")));
             var spec = package.GetSpecification();
             Assert.Equal("MyPkg", spec.Id);
             Assert.Equal(new[] { "MyPkg.Runtime" }, spec.Nugets);
@@ -151,21 +185,19 @@ namespace WaveEngine.Project.Tests
         [Fact]
         public async Task BlobContainerSourceListsAndDownloads()
         {
-            string editorZip = Path.Combine(this.home.Root, "editor.zip");
-            WriteEditorZip(editorZip);
-            const string host = "https://acc.blob.core.windows.net";
-            byte[] Text(string text) => System.Text.Encoding.UTF8.GetBytes(text);
-            string List(params string[] names) => "<EnumerationResults><Blobs>" + string.Concat(names.Select(x => $"<Blob><Name>{x}</Name></Blob>")) + "</Blobs></EnumerationResults>";
-            var handler = new FakeHandler(new Dictionary<string, byte[]>
-            {
-                [host + "/editor/nugetFeed.json?sig=1"] = Text("{ \"NugetFeed\": \"https://nuget.example/feed\", \"NugetName\": \"Blob feed\" }"),
-                [host + "/editor/wepkgsFeed.json?sig=1"] = Text("{ \"WepkgsFeed\": [ \"" + host + "/pkgs?sig=2\" ] }"),
-                [host + "/editor?restype=container&comp=list&prefix=WaveEngine.Editor.&sig=1"] = Text(List("WaveEngine.Editor.3.2.0.zip", "notes.txt")),
-                [host + "/pkgs?restype=container&comp=list&sig=2"] = Text(List("MyPkg.1.0.0.wepkg", "other.zip")),
-                [host + "/editor/WaveEngine.Editor.3.2.0.zip?sig=1"] = File.ReadAllBytes(editorZip),
-                [host + "/pkgs/MyPkg.1.0.0.wepkg?sig=2"] = File.ReadAllBytes(Path.Combine(this.feed, "pkgs", "MyPkg.1.0.0.wepkg")),
-            });
-            var source = new BlobWaveEngineSource(new HttpClient(handler), host + "/editor?sig=1");
+            // The stand-in's folder is the storage account: "editor" and "pkgs" are its containers.
+            string account = Path.Combine(this.home.Root, "Account");
+            string editor = Path.Combine(account, "editor");
+            Directory.CreateDirectory(editor);
+            Directory.CreateDirectory(Path.Combine(account, "pkgs"));
+            WriteEditorZip(Path.Combine(editor, "WaveEngine.Editor.3.2.0.zip"));
+            File.WriteAllText(Path.Combine(editor, "notes.txt"), "not a version");
+            File.WriteAllText(Path.Combine(editor, "nugetFeed.json"), "{ \"NugetFeed\": \"https://nuget.example/feed\", \"NugetName\": \"Blob feed\" }");
+            File.WriteAllText(Path.Combine(editor, "wepkgsFeed.json"), "{ \"WepkgsFeed\": [ \"https://acc.blob.core.windows.net/pkgs?sig=2\" ] }");
+            string wepkg = Path.Combine(account, "pkgs", "MyPkg.1.0.0.wepkg");
+            File.Copy(Path.Combine(this.feed, "pkgs", "MyPkg.1.0.0.wepkg"), wepkg);
+            File.WriteAllText(Path.Combine(account, "pkgs", "other.zip"), "not a package");
+            var source = new BlobWaveEngineSource(new HttpClient(new BlobStorageHandler(account)), "https://acc.blob.core.windows.net/editor?sig=1");
 
             await source.InitilizeAsync();
 
@@ -176,34 +208,16 @@ namespace WaveEngine.Project.Tests
             string target = Path.Combine(this.home.Root, "download");
             using (var stream = File.Create(target))
             {
-                await source.DownloadPackageAsync(stream, "MyPkg.1.0.0", new Progress<DownloadReport>());
+                await source.DownloadPackageAsync(stream, "MyPkg.1.0.0", new Inline<DownloadReport>(x => { }));
             }
 
-            Assert.Equal(File.ReadAllBytes(Path.Combine(this.feed, "pkgs", "MyPkg.1.0.0.wepkg")), File.ReadAllBytes(target));
+            Assert.Equal(File.ReadAllBytes(wepkg), File.ReadAllBytes(target));
             using (var stream = File.Create(target))
             {
-                await source.DownloadVersionAsync(stream, "3.2.0", new Progress<DownloadReport>());
+                await source.DownloadVersionAsync(stream, "3.2.0", new Inline<DownloadReport>(x => { }));
             }
 
-            Assert.Equal(File.ReadAllBytes(editorZip), File.ReadAllBytes(target));
-        }
-
-        /// <summary>
-        /// Answers the URLs it holds and 404 for any other.
-        /// </summary>
-        private class FakeHandler : HttpMessageHandler
-        {
-            private readonly Dictionary<string, byte[]> files;
-
-            public FakeHandler(Dictionary<string, byte[]> files) => this.files = files;
-
-            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-            {
-                var response = this.files.TryGetValue(request.RequestUri.OriginalString, out var body)
-                    ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(body) }
-                    : new HttpResponseMessage(HttpStatusCode.NotFound);
-                return Task.FromResult(response);
-            }
+            Assert.Equal(File.ReadAllBytes(Path.Combine(editor, "WaveEngine.Editor.3.2.0.zip")), File.ReadAllBytes(target));
         }
     }
 }

@@ -62,10 +62,19 @@ namespace WaveEngine.Editor.Launcher.Services
 
                 // Matches on the command-line prefix, because a running editor also carries its
                 // own "-token" value after these arguments.
-                var existingEditorProcess = Process.GetProcesses().FirstOrDefault(x => this.IsEditor(editorPath, x) && WinServices.GetCommandLine(x)?.StartsWith($"\"{editorPath}\" {arguments}") == true);
+                var processes = Process.GetProcesses();
+                var existingEditorProcess = processes.FirstOrDefault(x => this.IsEditor(editorPath, x) && WinServices.GetCommandLine(x)?.StartsWith($"\"{editorPath}\" {arguments}") == true);
+                foreach (var other in processes.Where(x => x != existingEditorProcess))
+                {
+                    other.Dispose();
+                }
+
                 if (existingEditorProcess != null)
                 {
-                    WinServices.BringProcessToFront(existingEditorProcess);
+                    using (existingEditorProcess)
+                    {
+                        WinServices.BringProcessToFront(existingEditorProcess);
+                    }
                 }
                 else
                 {
@@ -104,6 +113,9 @@ namespace WaveEngine.Editor.Launcher.Services
                                 Trace.TraceInformation(ea.Data);
                             }
                         };
+
+                        // An editor that exits before printing the token has failed to start.
+                        process.Exited += (s, ea) => startTCS.TrySetException(new Exception("The editor process exited before it started."));
 
                         process.ErrorDataReceived += (s, ea) =>
                         {

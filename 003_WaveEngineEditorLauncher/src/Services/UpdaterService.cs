@@ -50,9 +50,12 @@ namespace WaveEngine.Editor.Launcher.Services
             if (newWaveRelease != null && !this.IsDevelopmentEnvironment())
             {
                 this.installerPath = await this.GetAndCheckReleaseAsync(newWaveRelease).ConfigureAwait(true);
-                this.LauncherUpdateAvailableVersion = newWaveRelease;
+                if (this.installerPath != null)
+                {
+                    this.LauncherUpdateAvailableVersion = newWaveRelease;
 
-                this.appService.OnClose += this.AppService_OnCloseAutoUpdate;
+                    this.appService.OnClose += this.AppService_OnCloseAutoUpdate;
+                }
             }
         }
 

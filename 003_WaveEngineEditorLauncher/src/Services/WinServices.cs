@@ -35,10 +35,16 @@ namespace WaveEngine.Editor.Launcher.Services
             using (var searcher = new ManagementObjectSearcher(
                      $"SELECT CommandLine FROM Win32_Process WHERE ProcessId = {process.Id}"))
             {
-                var objects = searcher.Get().GetEnumerator();
-                if (objects.MoveNext())
+                using (var results = searcher.Get())
+                using (var objects = results.GetEnumerator())
                 {
-                    cmdLine = objects.Current["CommandLine"]?.ToString();
+                    if (objects.MoveNext())
+                    {
+                        using (var current = objects.Current)
+                        {
+                            cmdLine = current["CommandLine"]?.ToString();
+                        }
+                    }
                 }
             }
 

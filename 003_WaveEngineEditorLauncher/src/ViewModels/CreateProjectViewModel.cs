@@ -439,7 +439,7 @@ namespace WaveEngine.Editor.Launcher.ViewModels
 
         private bool SupportPointInProjectName()
         {
-            if (NuGetVersion.TryParse(this.SelectedPackageVersion.Version, out var nVersion))
+            if (NuGetVersion.TryParse(this.SelectedPackageVersion?.Version, out var nVersion))
             {
                 if (nVersion >= NuGetVersion.Parse("3.2.0.8196"))
                 {

@@ -181,11 +181,18 @@ namespace WaveEngine.Editor.Launcher.ViewModels
             }
             else
             {
-                var availableVersions = await this.versionService.GetAvailableVersions();
+                try
+                {
+                    var availableVersions = await this.versionService.GetAvailableVersions();
 
-                this.LastVersion = availableVersions.First();
-                // An update is offered only when the first available version is not installed.
-                this.CanUpdate = !this.LastVersion.Installed;
+                    this.LastVersion = availableVersions.First();
+                    // An update is offered only when the first available version is not installed.
+                    this.CanUpdate = !this.LastVersion.Installed;
+                }
+                catch (Exception e)
+                {
+                    this.logger.LogError(e, "Exception trying to find the last version.");
+                }
             }
         }
 

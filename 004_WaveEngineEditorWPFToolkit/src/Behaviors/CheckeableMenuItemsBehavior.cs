@@ -73,8 +73,8 @@ namespace WaveEngine.Editor.WPF.Toolkit.Behaviors
 
             foreach (var item in behavior.currentItems)
             {
-                // This uses a reference comparison, while ChildrenChanged uses object.Equals.
-                if (item.DataContext == e.NewValue)
+                // Compared with object.Equals, as in ChildrenChanged, so a boxed value matches.
+                if (object.Equals(item.DataContext, e.NewValue))
                 {
                     // Checking the item raises Item_Checked, which unchecks the others and writes
                     // SelectedValue again.

@@ -318,9 +318,9 @@ namespace WaveEngine.Project
                             }
                             else
                             {
-                                // OpenWrite does not truncate, so a longer existing file at this
-                                // path keeps its old tail bytes past the new length.
-                                using (FileStream fileStream = File.OpenWrite(targetFilePath))
+                                // Create truncates, so a longer existing file at this path keeps
+                                // none of its old bytes.
+                                using (FileStream fileStream = File.Create(targetFilePath))
                                 {
                                     stream.CopyTo(fileStream);
                                 }

@@ -41,7 +41,7 @@ namespace WaveEngine.Project
                     .ConfigureAwait(false);
 
                 var distinctVersions = projectVersionsResult.packageVersions;
-                var toReturnVersion = distinctVersions.OrderByDescending(x => x.Version)
+                var toReturnVersion = distinctVersions.OrderByDescending(x => x)
                     .FirstOrDefault()?.OriginalVersion;
                 // needUpdate is true only for two or more distinct parsed versions, so equal
                 // strings such as "1.0" and "1.0.0" count as one.
@@ -66,9 +66,9 @@ namespace WaveEngine.Project
             // never touched.
             if (distinctVersions.Count > 1)
             {
-                // The highest version wins; OriginalVersion keeps the spelling found in the file
-                // rather than the normalized form.
-                var correctNugetVersion = distinctVersions.OrderByDescending(x => x.Version).First().OriginalVersion;
+                // The highest version wins, a release above its pre-releases; OriginalVersion keeps
+                // the spelling found in the file rather than the normalized form.
+                var correctNugetVersion = distinctVersions.OrderByDescending(x => x).First().OriginalVersion;
                 foreach (var projectToUpdate in allCsprojFiles)
                 {
                     this.UpdateNugetsVersions(projectToUpdate, correctNugetVersion);

@@ -54,6 +54,20 @@ namespace WaveEngine.Project.Tests
         }
 
         [Fact]
+        public async Task ReleaseOutranksItsPreRelease()
+        {
+            string weproj = this.home.CreateProject("Game", ("Windows", "3.2.0-preview"));
+            string csproj = Path.Combine(Path.GetDirectoryName(weproj), "Game.Windows", "Game.Windows.csproj");
+            File.WriteAllText(csproj, TestHome.Csproj("3.2.0-preview").Replace("Other.Package\" Version=\"9.9.9", "WaveEngine.Common\" Version=\"3.2.0"));
+
+            Assert.Equal("3.2.0", (await this.projects.GetProjectVersionInstalled(weproj)).versionToUpdate.Version);
+            await this.projects.UnifyProjectVersion(weproj);
+
+            Assert.DoesNotContain("preview", Csproj(weproj, "Windows"));
+            Assert.Contains("Version: 3.2.0" + Environment.NewLine, File.ReadAllText(weproj));
+        }
+
+        [Fact]
         public async Task UpdateMovesProjectToGivenVersion()
         {
             string weproj = this.home.CreateProject("Game", ("Windows", "3.1.0"), ("Linux", "3.1.0"));

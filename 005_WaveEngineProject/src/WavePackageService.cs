@@ -62,6 +62,12 @@ namespace WaveEngine.Project
 
         public Task<IEnumerable<WaveEnginePackage>> GetAvailablePackages()
         {
+            // A failed query is not kept, so the next call asks the sources again.
+            if (this.availablePackagesTask.IsValueCreated && this.availablePackagesTask.Value.IsFaulted)
+            {
+                this.ClearAvailablePackagesCache();
+            }
+
             return this.availablePackagesTask.Value;
         }
 

@@ -88,8 +88,7 @@ namespace WaveEngine.Project
              {
                  var versions = await source.GetAvailableVersionsAsync().ConfigureAwait(false);
 
-                 // Matched by suffix, so "1.0" also matches a listed "2.1.0".
-                 return versions.Any(x => x.EndsWith(projectVersion)) ? source : null;
+                 return versions.Any(x => x == projectVersion) ? source : null;
              }).ToList();
 
             // Results are taken in completion order, so the first source to answer with a match
@@ -151,6 +150,12 @@ namespace WaveEngine.Project
 
         public Task<IEnumerable<WaveEngineVersion>> GetAvailableVersions()
         {
+            // A failed query is not kept, so the next call asks the sources again.
+            if (this.availableVersionsTask.IsValueCreated && this.availableVersionsTask.Value.IsFaulted)
+            {
+                this.ClearAvailableVersionsCache();
+            }
+
             return this.availableVersionsTask.Value;
         }
 
@@ -171,11 +176,12 @@ namespace WaveEngine.Project
             // versions stay visible after their source goes away.
             IEnumerable<WaveEngineVersion> installed = Directory.GetDirectories(this.baseVersionInstallPath)
                                    .Select(x => Path.GetFileName(x))
+                                   .Where(x => NuGet.Versioning.NuGetVersion.TryParse(x, out _))
                                    .Where(x => availableWaveVersions.All(y => y.Version != x))
                                    .Select(x => new WaveEngineVersion(x, this));
 
-            // Sorted newest first by NuGet version rules; a folder name that is not a valid
-            // version makes Parse throw and faults the cached task.
+            // Sorted newest first by NuGet version rules; folders whose name is not a valid
+            // version were left out above.
             return availableWaveVersions.Concat(installed).OrderByDescending(x => NuGet.Versioning.NuGetVersion.Parse(x.Version));
         }
 

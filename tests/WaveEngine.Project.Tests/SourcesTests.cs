@@ -93,9 +93,14 @@ namespace WaveEngine.Project.Tests
         {
             this.home.InstallVersion("3.1.0");
             await this.sources.AddSource(this.feed);
+            await this.sources.GetSourcesAsync();
             var versionService = new WaveVersionService(this.sources);
             int changes = 0;
             versionService.InstalledVersionsChanged += (s, e) => changes++;
+            // A source folder that is briefly unreachable fails only the listing made meanwhile.
+            Directory.Move(this.feed, this.feed + "-away");
+            await Assert.ThrowsAsync<DirectoryNotFoundException>(() => versionService.GetAvailableVersions());
+            Directory.Move(this.feed + "-away", this.feed);
 
             var available = (await versionService.GetAvailableVersions()).ToList();
 
@@ -163,6 +168,11 @@ namespace WaveEngine.Project.Tests
         {
             await this.sources.AddSource(this.feed);
             var packageService = new WavePackageService(this.sources);
+            // A feed folder that is briefly unreachable fails only the listing made meanwhile.
+            string pkgs = Path.Combine(this.feed, "pkgs");
+            Directory.Move(pkgs, pkgs + "-away");
+            await Assert.ThrowsAsync<DirectoryNotFoundException>(() => packageService.GetAvailablePackages());
+            Directory.Move(pkgs + "-away", pkgs);
 
             var package = Assert.Single(await packageService.GetAvailablePackages());
 
@@ -193,7 +203,7 @@ namespace WaveEngine.Project.Tests
             WriteEditorZip(Path.Combine(editor, "WaveEngine.Editor.3.2.0.zip"));
             File.WriteAllText(Path.Combine(editor, "notes.txt"), "not a version");
             File.WriteAllText(Path.Combine(editor, "nugetFeed.json"), "{ \"NugetFeed\": \"https://nuget.example/feed\", \"NugetName\": \"Blob feed\" }");
-            File.WriteAllText(Path.Combine(editor, "wepkgsFeed.json"), "{ \"WepkgsFeed\": [ \"https://acc.blob.core.windows.net/pkgs?sig=2\" ] }");
+            File.WriteAllText(Path.Combine(editor, "wepkgsFeed.json"), "{ \"WepkgsFeed\": [ \"https://example.com/pkgs\", \"https://acc.blob.core.windows.net/pkgs?sig=2\" ] }");
             string wepkg = Path.Combine(account, "pkgs", "MyPkg.1.0.0.wepkg");
             File.Copy(Path.Combine(this.feed, "pkgs", "MyPkg.1.0.0.wepkg"), wepkg);
             File.WriteAllText(Path.Combine(account, "pkgs", "other.zip"), "not a package");
@@ -218,6 +228,16 @@ namespace WaveEngine.Project.Tests
             }
 
             Assert.Equal(File.ReadAllBytes(Path.Combine(editor, "WaveEngine.Editor.3.2.0.zip")), File.ReadAllBytes(target));
+
+            // A container uri ending in a slash names the same container.
+            var slashed = new BlobWaveEngineSource(new HttpClient(new BlobStorageHandler(account)), "https://acc.blob.core.windows.net/editor/?sig=1");
+            await slashed.InitilizeAsync();
+            Assert.Equal("Blob feed", slashed.Name);
+            Assert.Equal(new[] { "MyPkg.1.0.0" }, await slashed.GetAvailablePackagesAsync());
+            using (var stream = File.Create(target))
+            {
+                await slashed.DownloadVersionAsync(stream, "3.2.0", new Inline<DownloadReport>(x => { }));
+            }
         }
     }
 }

@@ -63,9 +63,9 @@ namespace WaveEngine.Project.Models
                 throw new InvalidOperationException("The source uri is not valid. It must be a valid Azure Storage Account uri host 'https://{account}.blob.core.windows.net'");
             }
 
-            // Exactly two segments means one path part, "/" plus the container; Segments keeps any
-            // trailing slash, so "pkgs/" is stored that way.
-            string sourceContainer = sourceUri.Segments.Length == 2 ? sourceUri.Segments[1] : null;
+            // Exactly two segments means one path part, "/" plus the container; a trailing slash
+            // is dropped, so "pkgs/" is stored as "pkgs".
+            string sourceContainer = sourceUri.Segments.Length == 2 ? sourceUri.Segments[1].TrimEnd('/') : null;
             if (string.IsNullOrEmpty(sourceContainer))
             {
                 throw new InvalidOperationException("The source uri is not valid. It must be the container uri 'https://{account}.blob.core.windows.net/{container}'");
@@ -174,13 +174,13 @@ namespace WaveEngine.Project.Models
             IEnumerable<string> resultFiles = Enumerable.Empty<string>();
             foreach (string wepkgFeed in WepkgsFeed)
             {
-                // This sits outside the try, so a feed entry that is not a valid container URI
-                // throws out of the whole call.
-                var uriVars = ExtractUriVariables(wepkgFeed);
-
-                string requstUri = $"{uriVars.host}/{uriVars.container}?restype=container&comp=list&{uriVars.query}";
                 try
                 {
+                    // A feed entry that is not a valid container URI is skipped like a failed feed.
+                    var uriVars = ExtractUriVariables(wepkgFeed);
+
+                    string requstUri = $"{uriVars.host}/{uriVars.container}?restype=container&comp=list&{uriVars.query}";
+
                     using (HttpResponseMessage response = await this.http.GetAsync(requstUri))
                     {
                         response.EnsureSuccessStatusCode();

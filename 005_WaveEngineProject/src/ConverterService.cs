@@ -48,11 +48,7 @@ namespace WaveEngine.Project
 
             // Registers new profile objects made by CreateNew. The originals are still used below
             // to pick the template zips.
-            var newProfiles = profiles.Select(x =>
-            {
-                var newP = x.CreateNew(x.Name);
-                return newP;
-            }).ToList();
+            var newProfiles = profiles.Select(x => x.CreateNew(x.Name)).ToList();
 
             // The .weproj must already exist from Base.zip, otherwise a new model is created and
             // the header line is not written.
@@ -126,8 +122,7 @@ namespace WaveEngine.Project
             var newProf = profile.CreateNew(finalName);
             string weprojFilePath = this.PathCombine(directory, string.Format("{0}.weproj", name));
 
-            var profilesList = new ProjectProfile[] { newProf };
-            this.AddProfileToWeproj(weprojFilePath, profilesList.ToList());
+            this.AddProfileToWeproj(weprojFilePath, new List<ProjectProfile> { newProf });
             this.AddProfile(directory, name, version, profile, finalName, version, baseTemplatePath);
         }
 
@@ -343,13 +338,13 @@ namespace WaveEngine.Project
 
             // Each "$random$" gets its own new GUID. Searching again from the start after each
             // insert is safe because a GUID never contains the token.
-            int random1 = fileContent.IndexOf(RandomFormat);
-            while (random1 >= 0)
+            int randomIndex = fileContent.IndexOf(RandomFormat);
+            while (randomIndex >= 0)
             {
-                fileContent = fileContent.Remove(random1, RandomFormat.Length);
-                fileContent = fileContent.Insert(random1, Guid.NewGuid().ToString());
+                fileContent = fileContent.Remove(randomIndex, RandomFormat.Length);
+                fileContent = fileContent.Insert(randomIndex, Guid.NewGuid().ToString());
 
-                random1 = fileContent.IndexOf(RandomFormat);
+                randomIndex = fileContent.IndexOf(RandomFormat);
             }
 
             File.WriteAllText(targetFilePath, fileContent);

@@ -147,17 +147,16 @@ namespace WaveEngine.Project
 
                 // Each match needs three quoted values after "Project(...) = "; the second is the
                 // path relative to the solution.
-                foreach (Match match in projectRegex.Matches(fileText).Cast<Match>())
+                foreach (Match match in projectRegex.Matches(fileText))
                 {
                     if (match.Groups.Count > 1 && match.Groups[1].Captures.Count > 2)
                     {
-                        var projectPath = match.Groups[1];
-                        var projectName = projectPath.Captures[0].Value;
+                        var projectValues = match.Groups[1];
                         // Solutions store the path with backslashes; they are turned into this
                         // system's separator so the project is found off Windows too.
                         var projectLocation = Path.Combine(
                             Path.GetDirectoryName(slnPath),
-                            projectPath.Captures[1].Value.Replace('\\', Path.DirectorySeparatorChar)
+                            projectValues.Captures[1].Value.Replace('\\', Path.DirectorySeparatorChar)
                         );
 
                         var fileInfo = new FileInfo(projectLocation);
@@ -199,18 +198,18 @@ namespace WaveEngine.Project
             }
 
             var xml = XDocument.Load(csprojPath);
-            var versions = xml.ExtractNugetsPackageReferences();
-            foreach (var version in versions)
+            var packageReferences = xml.ExtractNugetsPackageReferences();
+            foreach (var packageReference in packageReferences)
             {
                 // A version may be an attribute or a child Version element; references with
                 // neither are left as they are.
-                if (version.Attribute("Version")?.Value != null)
+                if (packageReference.Attribute("Version")?.Value != null)
                 {
-                    version.SetAttributeValue("Version", nugetVersion);
+                    packageReference.SetAttributeValue("Version", nugetVersion);
                 }
-                else if (version.Elements().FirstOrDefault(x => x.Name.LocalName == "Version")?.Value != null)
+                else if (packageReference.Elements().FirstOrDefault(x => x.Name.LocalName == "Version")?.Value != null)
                 {
-                    version.Elements().FirstOrDefault(x => x.Name.LocalName == "Version")
+                    packageReference.Elements().FirstOrDefault(x => x.Name.LocalName == "Version")
                         .SetValue(nugetVersion);
                 }
             }
@@ -244,12 +243,11 @@ namespace WaveEngine.Project
             // Matches a top-level "Key:" line followed by indented lines; the Packages block is
             // the one whose key is exactly "Packages".
             var regex = new Regex("^(.*):((?:\\s+^\\s+.+)+)", RegexOptions.Multiline);
-            var packagesString = regex.Matches(content)
-                .Cast<Match>()
+            var packagesMatch = regex.Matches(content)
                 .FirstOrDefault(x => x.Groups.Count >= 2 && x.Groups[1].Value == "Packages");
 
             // Splits the block into list items at each line starting with "-".
-            var packages = Regex.Split((packagesString?.Groups[2].Value ?? string.Empty).Trim(), "^\\s*-\\s*", RegexOptions.Multiline);
+            var packages = Regex.Split((packagesMatch?.Groups[2].Value ?? string.Empty).Trim(), "^\\s*-\\s*", RegexOptions.Multiline);
 
             var dirty = false;
             foreach (var package in packages)

@@ -31,16 +31,16 @@ namespace WaveEngine.Project
 
             this.ClearAvailablePackagesCache();
 
-            this.baseVersionInstallPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".waveengine");
-            if (!Directory.Exists(this.baseVersionInstallPath))
+            this.basePackageInstallPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".waveengine");
+            if (!Directory.Exists(this.basePackageInstallPath))
             {
-                var directoryInfo = Directory.CreateDirectory(this.baseVersionInstallPath);
+                var directoryInfo = Directory.CreateDirectory(this.basePackageInstallPath);
                 // The hidden attribute is set only when the folder is first created.
                 directoryInfo.Attributes = FileAttributes.Directory | FileAttributes.Hidden;
             }
 
-            this.baseVersionInstallPath = Path.Combine(this.baseVersionInstallPath, "packages");
-            Directory.CreateDirectory(this.baseVersionInstallPath);
+            this.basePackageInstallPath = Path.Combine(this.basePackageInstallPath, "packages");
+            Directory.CreateDirectory(this.basePackageInstallPath);
         }
 
         private void WaveSourcesService_SourcesChanged(object sender, EventArgs e)
@@ -90,7 +90,7 @@ namespace WaveEngine.Project
 
             // Installed folders are laid out as packages/Name/Version; each becomes "Name.Version"
             // and is added only when no source already lists that id.
-            var installedPackages = Directory.GetDirectories(this.baseVersionInstallPath)
+            var installedPackages = Directory.GetDirectories(this.basePackageInstallPath)
                             .SelectMany(x => Directory.GetDirectories(x))
                             .Select(x => Path.GetFileName(Path.GetDirectoryName(x)) + '.' + Path.GetFileName(x))
                             .Where(x => availableWavePackages.All(y => y.Id != x))
@@ -100,7 +100,7 @@ namespace WaveEngine.Project
             return availableWavePackages.Concat(installedPackages).OrderByDescending(x => NuGetVersion.Parse(x.Version));
         }
 
-        private string baseVersionInstallPath;
+        private string basePackageInstallPath;
 
         public WaveEnginePackage GetPackage(string name, string version)
         {
@@ -126,7 +126,7 @@ namespace WaveEngine.Project
 
         public string GetPackageInstallPath(WaveEnginePackage waveEnginePackage)
         {
-            return Path.Combine(this.baseVersionInstallPath, waveEnginePackage.Name, waveEnginePackage.Version);
+            return Path.Combine(this.basePackageInstallPath, waveEnginePackage.Name, waveEnginePackage.Version);
         }
 
         public string GetPackageInstalledFile(WaveEnginePackage waveEnginePackage)

@@ -44,8 +44,8 @@ namespace WaveEngine.Project.Models
         /// Initializes a new instance of the <see cref="WaveEnginePackage"/> class.
         /// </summary>
         /// <param name="package">WaveEngine package.</param>
-        /// <param name="wavePacakgeService">WaveEngine package service.</param>
-        public WaveEnginePackage(string package, WavePackageService wavePacakgeService)
+        /// <param name="wavePackageService">WaveEngine package service.</param>
+        public WaveEnginePackage(string package, WavePackageService wavePackageService)
         {
             this.Id = package;
             var matches = WaveEngineSource.WaveEnginePackageIdRegex.Matches(package);
@@ -60,7 +60,7 @@ namespace WaveEngine.Project.Models
                 throw new InvalidOperationException("The package id string is not valid: '" + package + "'");
             }
 
-            this.wavePackageService = wavePacakgeService;
+            this.wavePackageService = wavePackageService;
         }
 
         /// <summary>

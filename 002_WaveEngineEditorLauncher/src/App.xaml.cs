@@ -15,7 +15,7 @@ namespace WaveEngine.Editor.Launcher
         {
             this.Dispatcher.Invoke(() =>
             {
-                var result = MessageBox.Show(message, title);
+                MessageBox.Show(message, title);
             });
         }
 
@@ -49,7 +49,7 @@ namespace WaveEngine.Editor.Launcher
                 {
                     return action();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return default;
                 }
@@ -68,7 +68,7 @@ namespace WaveEngine.Editor.Launcher
                 {
                     return action();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return defaultValueFunc();
                 }

@@ -27,15 +27,15 @@ namespace WaveEngine.Editor.Launcher
     {
         private bool isClosing;
         private LauncherConfiguration configuration;
-        private ILoggerFactory logginFactory;
+        private ILoggerFactory loggerFactory;
         private ILogger<App> logger;
         private GlobalExceptionHandler globalHandler;
 
         public App()
         {
             this.configuration = new LauncherConfiguration();
-            this.logginFactory = this.CreateLoggerFactory(this.configuration);
-            this.logger = this.logginFactory.CreateLogger<App>();
+            this.loggerFactory = this.CreateLoggerFactory(this.configuration);
+            this.logger = this.loggerFactory.CreateLogger<App>();
             this.globalHandler = new GlobalExceptionHandler(this, this.logger);
         }
 
@@ -67,7 +67,7 @@ namespace WaveEngine.Editor.Launcher
             var services = new ServiceCollection();
 
             services.AddSingleton<LauncherConfiguration>(this.configuration);
-            services.AddSingleton<ILoggerFactory>(this.logginFactory);
+            services.AddSingleton<ILoggerFactory>(this.loggerFactory);
             // AddLogging only adds an ILoggerFactory if none is registered yet, so the
             // Serilog-backed factory above must be registered first to be the one resolved.
             services.AddLogging();
@@ -98,8 +98,8 @@ namespace WaveEngine.Editor.Launcher
             services.AddTransient<TogglePinProjectCommand>();
             services.AddTransient<SettingsViewModel>();
 
-            var containers = new DryIoc.Container();
-            this.ServiceProvider = DryIocAdapter.WithDependencyInjectionAdapter(containers, services, null).BuildServiceProvider();
+            var container = new DryIoc.Container();
+            this.ServiceProvider = DryIocAdapter.WithDependencyInjectionAdapter(container, services, null).BuildServiceProvider();
 
             // Open project file if are pass a file to de exe
             if (e.Args?.Length == 1)
@@ -222,7 +222,7 @@ namespace WaveEngine.Editor.Launcher
             }
             else
             {
-                mainViewModel.CurrentViewModel = (INavigationViewModel)viewModel;
+                mainViewModel.CurrentViewModel = viewModel;
             }
 
             // CurrentViewModel is set before its initialization starts; the returned task

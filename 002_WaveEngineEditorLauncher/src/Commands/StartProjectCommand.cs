@@ -65,9 +65,9 @@ namespace WaveEngine.Editor.Launcher.Commands
                 // even if the user declines the download.
                 this.recentProjectsService.AddProject(project);
 
-                var (wveVersion, _) = await this.projectsService.GetProjectVersionInstalled(project);
+                var (projectVersion, _) = await this.projectsService.GetProjectVersionInstalled(project);
 
-                if (!wveVersion.Installed)
+                if (!projectVersion.Installed)
                 {
                     var wantToDownload = this.appService.ShowDialogYesNo(
                             Resources.InstallWaveVersionDialogTitle,
@@ -80,10 +80,10 @@ namespace WaveEngine.Editor.Launcher.Commands
                         return;
                     }
 
-                    await this.installVersionCommand.ExecuteAsync(wveVersion);
+                    await this.installVersionCommand.ExecuteAsync(projectVersion);
                 }
 
-                await this.projectStartService.StartProject(wveVersion.GetEditorPath(), project);
+                await this.projectStartService.StartProject(projectVersion.GetEditorPath(), project);
 
                 // The launcher shuts down once the editor has started.
                 App.Current.Shutdown();

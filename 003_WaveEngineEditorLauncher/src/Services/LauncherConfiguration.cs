@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using WaveEngine.Editor.WPF.Toolkit.Helpers;
 
 namespace WaveEngine.Editor.Launcher.Services
@@ -20,7 +19,7 @@ namespace WaveEngine.Editor.Launcher.Services
             this.userSettings = new SettingsHelper("Launcher");
             // LauncherSettings reads and writes the same dictionary that the helper saves, so the
             // two stay in step.
-            this.Settings = new LauncherSettings((IDictionary<string, object>)this.userSettings.Values);
+            this.Settings = new LauncherSettings(this.userSettings.Values);
             this.Settings.SettingChanged += this.User_SettingChanged;
         }
 

@@ -80,7 +80,7 @@ namespace WaveEngine.Editor.Launcher.Services
                     using (StreamReader reader = new StreamReader(iniFile))
                     {
                         var iniData = INIReader.ReadINI(reader.ReadToEnd());
-                        appModelId = (string)iniData["Identifiers"]["AppUserModelID"];
+                        appModelId = iniData["Identifiers"]["AppUserModelID"];
                         return !string.IsNullOrEmpty(appModelId);
                     }
                 }

@@ -41,7 +41,7 @@ namespace WaveEngine.Editor.Launcher.ViewModels
             this.versionService.InstalledVersionsChanged += this.VersionService_InstalledVersionsChanged;
             // A change of sources is handled like an install change: the latest version is looked
             // up again.
-            this.sourcesService.SourcesChanged += this.VersionService_SourcesChanged;
+            this.sourcesService.SourcesChanged += this.SourcesService_SourcesChanged;
             this.InstallVersionCommand = installVersionCommand;
             this.logger = logger;
             this.CurrentViewModel = this.ProjectsViewModel;
@@ -163,7 +163,7 @@ namespace WaveEngine.Editor.Launcher.ViewModels
             this.FindLastVersion();
         }
 
-        private void VersionService_SourcesChanged(object sender, EventArgs e)
+        private void SourcesService_SourcesChanged(object sender, EventArgs e)
         {
             this.FindLastVersion();
         }

@@ -44,7 +44,7 @@ namespace WaveEngine.Editor.Launcher.ViewModels
             this.RemoveProjectCommand = new RelayCommand<RecentProject>(this.RemoveProject);
             this.CopyProjectPathCommand = new RelayCommand<RecentProject>(this.CopyProjectPath);
             this.SettingsCommand = new RelayCommand(this.OnSettingsCommand);
-            this.CreateProjectCommand = new RelayCommand(this.OnCreateProjectViewModel);
+            this.CreateProjectCommand = new RelayCommand(this.OnCreateProjectCommand);
 
             // This runs after all commands are assigned; the list is rebuilt again on project or
             // installed-version changes.
@@ -114,7 +114,7 @@ namespace WaveEngine.Editor.Launcher.ViewModels
             this.UpdateRecentProjects();
         }
 
-        private async void OnCreateProjectViewModel()
+        private async void OnCreateProjectCommand()
         {
             await this.app.NavigateToAsync<CreateProjectViewModel>();
         }

@@ -147,7 +147,7 @@ namespace WaveEngine.Editor.Launcher.ViewModels
             // These handlers are removed only in OnBackCommand; leaving the page some other way
             // keeps them attached.
             this.versionService.InstalledVersionsChanged += this.VersionServiceInstalledVersionsChanged;
-            this.sourcesService.SourcesChanged += this.VersionServiceSourcesChanged;
+            this.sourcesService.SourcesChanged += this.SourcesServiceSourcesChanged;
             this.app = app;
             this.logger = logger;
             this.launcherConfig = launcherConfig;
@@ -251,7 +251,7 @@ namespace WaveEngine.Editor.Launcher.ViewModels
             if (this.versionService != null)
             {
                 this.versionService.InstalledVersionsChanged -= this.VersionServiceInstalledVersionsChanged;
-                this.sourcesService.SourcesChanged -= this.VersionServiceSourcesChanged;
+                this.sourcesService.SourcesChanged -= this.SourcesServiceSourcesChanged;
             }
 
             this.app.NavigateToAsync<ProjectsViewModel>(null);
@@ -275,7 +275,7 @@ namespace WaveEngine.Editor.Launcher.ViewModels
             await this.InitializeAsync();
         }
 
-        private async void VersionServiceSourcesChanged(object sender, EventArgs e)
+        private async void SourcesServiceSourcesChanged(object sender, EventArgs e)
         {
             await this.InitializeAsync();
         }

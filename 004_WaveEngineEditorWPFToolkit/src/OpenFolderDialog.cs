@@ -15,7 +15,7 @@ public class OpenFolderDialog : IDisposable
     private const uint SigdnFileSysPath = 0x80058000;
 
     private Guid? dialogIdentifier;
-    private NativeMethods.IFileDialog frm;
+    private NativeMethods.IFileDialog fileDialog;
 
     /// <summary>
     /// Gets or sets the initial folder to the displayed before the user browses to a new location.
@@ -41,34 +41,34 @@ public class OpenFolderDialog : IDisposable
     {
         this.dialogIdentifier = dialogIdentifier;
 
-        // The shell dialog is only created from major OS version 6 on; below that frm stays null,
-        // ShowDialog returns null and Dispose does nothing.
+        // The shell dialog is only created from major OS version 6 on; below that fileDialog stays
+        // null, ShowDialog returns null and Dispose does nothing.
         if (Environment.OSVersion.Version.Major < 6)
         {
             return;
         }
 
-        this.frm = new NativeMethods.FileOpenDialogRCW() as NativeMethods.IFileDialog;
-        this.frm.GetOptions(out uint options);
+        this.fileDialog = new NativeMethods.FileOpenDialogRCW() as NativeMethods.IFileDialog;
+        this.fileDialog.GetOptions(out uint options);
 
         // FOS_PICKFOLDERS | FOS_FORCEFILESYSTEM | FOS_NOVALIDATE | FOS_NOTESTFILECREATE | FOS_DONTADDTORECENT
         options |= 0x00000020 | 0x00000040 | 0x00000100 | 0x00010000 | 0x02000000;
 
-        this.frm.SetOptions(options);
+        this.fileDialog.SetOptions(options);
 
         // A client GUID makes the dialog keep its remembered state, such as the last folder, apart
         // from dialogs with other identifiers.
         if (this.dialogIdentifier.HasValue)
         {
             Guid clientGuid = this.dialogIdentifier.Value;
-            this.frm.SetClientGuid(ref clientGuid);
+            this.fileDialog.SetClientGuid(ref clientGuid);
         }
 
         try
         {
             // Before Show, GetFolder reports the folder the dialog would open in, so a remembered
             // folder becomes InitialFolder. A failure is only traced.
-            if (this.frm.GetFolder(out NativeMethods.IShellItem psi) == 0 && psi.GetDisplayName(SigdnFileSysPath, out string path) == 0)
+            if (this.fileDialog.GetFolder(out NativeMethods.IShellItem psi) == 0 && psi.GetDisplayName(SigdnFileSysPath, out string path) == 0)
             {
                 InitialFolder = path;
             }
@@ -126,7 +126,7 @@ public class OpenFolderDialog : IDisposable
             Guid guid = typeof(NativeMethods.IShellItem).GUID;
             if (NativeMethods.SHCreateItemFromParsingName(this.InitialFolder, IntPtr.Zero, ref guid, out item) == NativeMethods.S_OK)
             {
-                this.frm.SetFolder(item);
+                this.fileDialog.SetFolder(item);
             }
         }
 
@@ -135,14 +135,14 @@ public class OpenFolderDialog : IDisposable
             Guid guid = typeof(NativeMethods.IShellItem).GUID;
             if (NativeMethods.SHCreateItemFromParsingName(this.DefaultFolder, IntPtr.Zero, ref guid, out NativeMethods.IShellItem folder) == NativeMethods.S_OK)
             {
-                this.frm.SetDefaultFolder(folder);
+                this.fileDialog.SetDefaultFolder(folder);
             }
         }
 
         // Cancel or any failure returns false and leaves Folder at its previous value.
-        if (this.frm.Show(owner) == NativeMethods.S_OK)
+        if (this.fileDialog.Show(owner) == NativeMethods.S_OK)
         {
-            if (this.frm.GetResult(out NativeMethods.IShellItem psi) == NativeMethods.S_OK)
+            if (this.fileDialog.GetResult(out NativeMethods.IShellItem psi) == NativeMethods.S_OK)
             {
                 if (psi.GetDisplayName(SigdnFileSysPath, out string path) == NativeMethods.S_OK)
                 {
@@ -168,7 +168,7 @@ public class OpenFolderDialog : IDisposable
 
         // ReleaseComObject releases the dialog: a COM interface declared for .NET cannot declare
         // IUnknown's Release itself.
-        this.frm.Close(NativeMethods.S_OK);
-        Marshal.ReleaseComObject(this.frm);
+        this.fileDialog.Close(NativeMethods.S_OK);
+        Marshal.ReleaseComObject(this.fileDialog);
     }
 }

@@ -82,18 +82,18 @@ namespace WaveEngine.Editor.WPF.Toolkit.Behaviors
         // TreeView's SelectedItemProperty DependencyProperty has changed its original value
         private static void OnSelectedItemChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            var perant = (BindableSelectedItemBehavior)sender;
-            perant.AssociatedObject.Focus();
+            var behavior = (BindableSelectedItemBehavior)sender;
+            behavior.AssociatedObject.Focus();
 
             // We should unregister the event callback here first because changing TreeViewItem.IsSelected will bubble
             // an event raising from TreeView to trigger its OnTreeViewSelectedItemChanged event.
             // This event callback is not meant to desired as we hope it should only work when user clicks on an
             // item in a ModelTreeView derectly.
-            perant.AssociatedObject.SelectedItemChanged -= perant.OnTreeViewSelectedItemChanged;
+            behavior.AssociatedObject.SelectedItemChanged -= behavior.OnTreeViewSelectedItemChanged;
 
             // The search may expand items and force a layout to get containers generated, so
             // selecting can change how much of the tree is open.
-            TreeViewItem treeViewItem = perant.SearchViewItem(e.NewValue, perant.AssociatedObject);
+            TreeViewItem treeViewItem = behavior.SearchViewItem(e.NewValue, behavior.AssociatedObject);
             // A null value, or one that no generated container matches, clears the selection from
             // every generated item.
             if (treeViewItem != null)
@@ -104,12 +104,12 @@ namespace WaveEngine.Editor.WPF.Toolkit.Behaviors
             {
                 // Make sure all items are not selected so that
                 // we don't have two items selected at same time, it sometimes happens as we add new items in runtime.
-                perant.DisableAllItems(perant.AssociatedObject.ItemContainerGenerator);
+                behavior.DisableAllItems(behavior.AssociatedObject.ItemContainerGenerator);
             }
 
             // The handler is subscribed again on both paths. Without this, clicks in the tree
             // would stop reaching SelectedItem.
-            perant.AssociatedObject.SelectedItemChanged += perant.OnTreeViewSelectedItemChanged;
+            behavior.AssociatedObject.SelectedItemChanged += behavior.OnTreeViewSelectedItemChanged;
         }
 
         /// <summary>

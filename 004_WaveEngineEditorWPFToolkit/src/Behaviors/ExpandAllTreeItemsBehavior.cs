@@ -17,8 +17,8 @@ namespace WaveEngine.Editor.WPF.Toolkit.Behaviors
 
         private static void AutoExpandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ExpandAllTreeItemsBehavior parent = (ExpandAllTreeItemsBehavior)d;
-            parent.Expand();
+            ExpandAllTreeItemsBehavior behavior = (ExpandAllTreeItemsBehavior)d;
+            behavior.Expand();
         }
 
         public bool AutoExpand

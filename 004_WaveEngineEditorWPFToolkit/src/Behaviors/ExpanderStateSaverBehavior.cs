@@ -42,8 +42,8 @@ namespace WaveEngine.Editor.WPF.Toolkit.Behaviors
 
         private static void StateKeyCached(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ExpanderStateSaverBehavior parent = (ExpanderStateSaverBehavior)d;
-            parent.UpdateState();
+            ExpanderStateSaverBehavior behavior = (ExpanderStateSaverBehavior)d;
+            behavior.UpdateState();
         }
 
         #region Public Members

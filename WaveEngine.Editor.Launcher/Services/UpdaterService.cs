@@ -72,9 +72,9 @@ namespace WaveEngine.Editor.Launcher.Services
         {
             try
             {
-                using (var s = await httpClient.GetStreamAsync(this.updateUrl).ConfigureAwait(true))
+                using (var stream = await httpClient.GetStreamAsync(this.updateUrl).ConfigureAwait(true))
                 {
-                    var release = this.ReadReleaseInfoFromStream(s);
+                    var release = this.ReadReleaseInfoFromStream(stream);
                     if (this.MustUpdateToRelease(release))
                     {
                         return release;
